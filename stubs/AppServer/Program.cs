@@ -99,8 +99,9 @@ namespace AppServer
         /// </summary>
         static Message Dispatch(KSlInselService session, Message request)
         {
-            MethodInfo method = typeof(IKSlInselWCF).GetMethods()
-                .First(m => m.GetCustomAttribute<OperationContractAttribute>().Action == request.Headers.Action);
+            (MethodInfo method, OperationContractAttribute operation) = typeof(IKSlInselWCF).GetMethods()
+                .Select(m => (m, m.GetCustomAttribute<OperationContractAttribute>()))
+                .First(pair => pair.Item2.Action == request.Headers.Action);
             ParameterInfo[] parameters = method.GetParameters();
             object[] args = new object[parameters.Length];
             using (XmlDictionaryReader reader = request.GetReaderAtBodyContents())
@@ -113,7 +114,7 @@ namespace AppServer
             try
             {
                 object result = method.Invoke(session, args);
-                reply = Message.CreateMessage(request.Version, method.GetCustomAttribute<OperationContractAttribute>().ReplyAction,
+                reply = Message.CreateMessage(request.Version, operation.ReplyAction,
                     new Body(writer =>
                     {
                         writer.WriteStartElement(method.Name + "Response", Ns);
