@@ -54,9 +54,9 @@ namespace KSlInselBD
            // matters because the contract requires a session, so the fresh channel has no login
            // state until ProgramLogin runs on it.
            Set_Appserver(g_valueA, g_valueB);
-           // Only a return of 1 is treated as a failed login here; a communication failure inside
-           // ProgramLogin returns 0 and therefore passes silently.
-           if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+           // A return of 1 is a failed login, and so is a communication failure inside
+           // ProgramLogin, which returns 0 with 0 as the output data instead of the server's.
+           if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                throw new COMException(g_Txterror);
         }
         /// <summary>
@@ -88,18 +88,19 @@ namespace KSlInselBD
 
             catch (System.ServiceModel.CommunicationException)
             {
-                // After a dropped connection or timeout the channel is rebuilt, the user is logged
-                // in again and the call is retried once; a second failure is not caught and
-                // reaches the caller as the raw exception.
+                // After a dropped connection the channel is rebuilt, the user is logged in again
+                // and the call is retried once; a second failure is not caught and reaches the
+                // caller as the raw exception.
                 InicializaServer();
                 object rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return rs == null ? DBNull.Value : rs;
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex)
             {
+                // The server may have applied the delta before the reply timed out, so it is not
+                // sent again on the new channel.
                 InicializaServer();
-                object rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return rs == null ? DBNull.Value : rs;
+                throw new COMException(ex.GetType().FullName + Message);
             }
 
             catch (Exception e)
@@ -492,15 +493,11 @@ namespace KSlInselBD
                 pDataOUT = dataout;
                 return ret;
             }
-            catch (TimeoutException )
+            catch (TimeoutException ex)
             {
+                // The server may have run the SQL before the reply timed out, so it is not run again.
                 InicializaServer();
-                Object[] param = (Object[])pDataIN;
-                Object[] dataout;
-
-                int ret = com.EjecutarSQL(param, out dataout, out pStError);
-                pDataOUT = dataout;
-                return ret;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)
             {

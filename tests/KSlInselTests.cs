@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KSlInselBD.Tests
@@ -149,6 +151,19 @@ namespace KSlInselBD.Tests
             Assert.True(standIn.Printed("Login: ana"));
             object parameters = DBNull.Value;
             Assert.Equal(new object[] { new object[] { 12 } }, server.AS_GetRecords("Again", -1, out _, 0, null, ref parameters, ref ownerData));
+
+            // A write whose reply times out may have been done by the server: it is not sent again.
+            Assert.Contains(Inactivity, TimedOut(server, () => server.AS_ApplyUpdates("Again", new object[] { 13 }, 0, out _, ref ownerData)).Message);
+            Assert.Contains(Inactivity, TimedOut(server, () => server.EjecutarSQL(new object[] { "update t" }, out _, out _)).Message);
+        }
+
+        /// <summary>Runs call with a one-second timeout while the stand-in is paused for three seconds.</summary>
+        COMException TimedOut(KSlInsel server, Action call)
+        {
+            object channel = typeof(KSlInsel).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            ((IClientChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            standIn.Pause(TimeSpan.FromSeconds(3));
+            return Assert.Throws<COMException>(call);
         }
 
         [Fact]

@@ -34,6 +34,13 @@ namespace KSlInselBD.Tests
             Start();
         }
 
+        /// <summary>Stops the stand-in for a while, so that it reads no request and sends no reply.</summary>
+        public void Pause(TimeSpan time)
+        {
+            Process.Start("kill", "-STOP " + process.Id).WaitForExit();
+            System.Threading.Tasks.Task.Delay(time).ContinueWith(_ => Process.Start("kill", "-CONT " + process.Id));
+        }
+
         void Start()
         {
             lock (lines)

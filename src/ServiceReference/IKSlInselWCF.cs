@@ -47,8 +47,9 @@ namespace KSlInselBD.ServiceReference {
         void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
         
         /// <summary>
-        /// The output array and the error text are both filled by the service; the bridge only
-        /// treats a return of 1 as a failed login when it logs in again automatically.
+        /// The output array and the error text are both filled by the service; the bridge takes a
+        /// return of 1, or a communication failure or timeout of this call, as a failed login when
+        /// it logs in again automatically.
         /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKSlInselWCF/ProgramLogin", ReplyAction="http://kactus/IKSlInselWCF/ProgramLoginResponse")]
         [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
