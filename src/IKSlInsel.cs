@@ -14,7 +14,7 @@ namespace KSlInselBD
     [ComVisible(true)]
     public interface IKSlInsel
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string serviceName);
         int ProgramLogin(object p_data_in, out Object p_data_out, out String p_txtError);
         int Generic(object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -35,8 +35,8 @@ namespace KSlInselBD
         /// Connection arguments kept by Set_Appserver so InicializaServer can rebuild the channel
         /// with the same endpoint values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_serviceName;
 
         /// <summary>
         /// Text shown to the user when a call fails on communication or timeout and no retry is
@@ -53,7 +53,7 @@ namespace KSlInselBD
            // Rebuilds the channel and then logs in again with the last login data. The order
            // matters because the contract requires a session, so the fresh channel has no login
            // state until ProgramLogin runs on it.
-           Set_Appserver(g_valueA, g_valueB);
+           Set_Appserver(g_address, g_serviceName);
            // A return of 1 is a failed login, and so is a communication failure inside
            // ProgramLogin, which returns 0 with 0 as the output data instead of the server's.
            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -63,12 +63,12 @@ namespace KSlInselBD
         /// Stores both values before building the channel so a later reconnect can reuse them, then
         /// replaces any previous channel without closing it.
         /// </summary>
-        public void Set_Appserver(string valueA,string valueB)
+        public void Set_Appserver(string address,string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_serviceName = serviceName;
 
-            ServiceWrapper<IKSlInselWCF> client = new ServiceWrapper<IKSlInselWCF>(valueA, valueB);
+            ServiceWrapper<IKSlInselWCF> client = new ServiceWrapper<IKSlInselWCF>(address, serviceName);
             com = client.Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
