@@ -122,7 +122,7 @@ namespace KSlInselBD
 
             // The service expects an object array, so a single non-array value is wrapped, for
             // example "" becomes a one-element array holding "".
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 param = (object[])Params;
             else
             {
